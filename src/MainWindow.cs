@@ -94,8 +94,8 @@ namespace AppUpdater
         }
         private static void DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs)
         {
-            DirectoryInfo dir = new DirectoryInfo(sourceDirName);
-            DirectoryInfo[] dirs = dir.GetDirectories();
+            System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(sourceDirName);
+            System.IO.DirectoryInfo[] dirs = dir.GetDirectories();
             if (!dir.Exists)
             {
                 throw new DirectoryNotFoundException(
@@ -119,7 +119,7 @@ namespace AppUpdater
             // If copySubDirs is true, copy the subdirectories.
             if (copySubDirs)
             {
-                foreach (DirectoryInfo subdir in dirs)
+                foreach (System.IO.DirectoryInfo subdir in dirs)
                 {
                     // Create the subdirectory.
                     string temppath = Path.Combine(destDirName, subdir.Name);
@@ -386,6 +386,7 @@ namespace AppUpdater
                     if (_App.FirstRun)
                     {
                         CreateDesktopShotcut_HHR(Path.Combine(_Updater.LocalDirectoryInfo.DirectoryPath));                        
+                        LookupDatabaseFiles(_Updater.LocalDirectoryInfo.DirectoryPath);
                     }
                     _App.Shutdown();
 				}
