@@ -63,13 +63,8 @@ namespace AppUpdater {
         }
 
         public static string MakeRelativePath(string base_directory, string path) {
-            var base_path = Path.GetFullPath(base_directory);
-            if (!base_path.EndsWith(Path.DirectorySeparatorChar.ToString())) { base_path += Path.DirectorySeparatorChar; }
-            var full_path = Path.GetFullPath(path);
-            if (!full_path.StartsWith(base_path, StringComparison.OrdinalIgnoreCase)) {
-                throw new ArgumentException("Path is outside of the base directory: " + path);
-            }
-            return full_path.Substring(base_path.Length);
+            var base_path = Path.GetFullPath(base_directory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(path).Substring(base_path.Length);
         }
 
         private bool IsIgnored(string path) {
