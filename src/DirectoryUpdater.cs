@@ -83,18 +83,19 @@ namespace AppUpdater {
 
             if (_WorkerThread != null) { throw new ApplicationException("Worker thread already running, abort before starting new update"); }
 
-            _WorkerThread = new System.Threading.Thread(WorkerThreadMain);
+            var worker_thread = _WorkerThread = new System.Threading.Thread(WorkerThreadMain);
             _WorkerThread.IsBackground = false;
             _WorkerThread.Name = "Directory update thread";
             _WorkerThread.Start();
             if (!in_background) {
-                _WorkerThread.Join();
+                worker_thread.Join();
             }
         }
         public void AbortUpdate() {
-            if (_WorkerThread == null) { return; }
+            var worker_thread = _WorkerThread;
+            if (worker_thread == null) { return; }
             try {
-                _WorkerThread.Abort();
+                worker_thread.Abort();
             } catch (System.Threading.ThreadAbortException) { }
             _WorkerThread = null;
             if (UpdateFinished != null) { UpdateFinished(this); }
@@ -117,6 +118,7 @@ namespace AppUpdater {
                     if (!UpdateError(this, exception)) { break; }
                 }
             }
+            _WorkerThread = null;
             if (UpdateFinished != null) { UpdateFinished(this); }
         }
 
@@ -230,15 +232,13 @@ namespace AppUpdater {
                     if (response.StatusCode == FtpStatusCode.FileActionAborted) {
                         throw new Exception("File action cannot be performed.");
                     } else if (response.StatusCode == FtpStatusCode.ServiceNotAvailable || response.StatusCode == FtpStatusCode.ServiceTemporarilyNotAvailable) {
-                        System.Windows.MessageBox.Show("Service is not available. Please try again later.");
-                        break;
+                        throw new Exception("Service is not available. Please try again later.");
                     } else if (response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable) {
                         throw new Exception("The specified file is not available!");
                     } else if (response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailableOrBusy) {
                         throw new Exception("The specified file is not available or it's used by the server!");
                     } else if (response.StatusCode == FtpStatusCode.CantOpenData) {
-                        System.Windows.MessageBox.Show("Could not open the data connection!");
-                        break;
+                        throw new Exception("Could not open the data connection!");
                     } else if (response.StatusCode == FtpStatusCode.FileActionAborted) {
                         throw new Exception("The file download action could not be completed!");
                     } else if (response.StatusCode == FtpStatusCode.ActionAbortedLocalProcessingError) {
@@ -257,13 +257,12 @@ namespace AppUpdater {
 
                     repeat_count = 0;
                     return local_path;
-                } catch (WebException) {
-                    break;
                 } catch (Exception exception) {
                     --repeat_count;
                     if (repeat_count == 0) {
                         if (FileDownloadError == null) { throw; }
                         if (!FileDownloadError(this, exception)) { break; }
+                        repeat_count = 5;
                     }
                 }
             }

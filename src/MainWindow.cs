@@ -312,6 +312,7 @@ namespace AppUpdater
             if (!_ValidationPassed || count < 0 || count == 0)
             {
                 _App.Shutdown();
+                return;
             }
 
             // update ui

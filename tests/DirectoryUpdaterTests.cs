@@ -103,6 +103,8 @@ namespace AppUpdater.Tests
 				Assert.Equal("lib", File.ReadAllText(Path.Combine(_Program, "sub", "lib.dll")));
 				Assert.Equal(FileList(_ReleaseList), File.ReadAllText(Path.Combine(_Program, "FileList.xml")));
 				Assert.Equal(0, Updater(server).CheckFilesToUpdate());
+				Assert.False(updater.UpdateInProgress);
+				updater.Update(); // a finished update leaves the updater free for the next one
 			}
 		}
 
@@ -150,6 +152,17 @@ namespace AppUpdater.Tests
 				updater.Update();
 				Assert.IsType<ArgumentException>(errors[1]);
 				Assert.False(File.Exists(Path.Combine(_Work, "temp", "escaped.dll")));
+
+				// a file missing on the server is retried, reported, and fetched when the handler asks for a retry
+				File.Delete(Path.Combine(_Release, "../escaped.dll"));
+				_ReleaseList.Clear();
+				Release("late.dll", "late");
+				File.Delete(Path.Combine(_Release, "late.dll"));
+				updater = Updater(server);
+				updater.FileDownloadError += (sender, exception) => { errors.Add(exception); Write(_Release, "late.dll", "late"); return true; };
+				updater.Update();
+				Assert.Equal(3, errors.Count);
+				Assert.Equal("late", File.ReadAllText(Path.Combine(_Program, "late.dll")));
 			}
 		}
 	}

@@ -30,7 +30,7 @@ namespace AppUpdater.Translations
                 { "Success", "Vellykket"},
                 { "Source directory doesn't exists or cannot be found: {0}", "Kildemappen eksisterer ikke eller kan ikke bli funnet: {0}" },
                 { "Server returned empty response", "Serveren har sendt et tomt svar" },
-                { "Provided temporary directory doesn't exists", "Angitt kildemappe eksisterer ikke" },
+                { "Provided temporary directory doesn't exists", "Angitt midlertidig mappe eksisterer ikke" },
                 { "No response from the server", "Mottar ingen svar far serveren" },
                 { "Invalid program directory specified", "Ugyldig programmappe angitt" },
                 { "Install", "Installer" },
