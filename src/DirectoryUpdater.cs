@@ -47,8 +47,8 @@ namespace AppUpdater {
         private string _TemporaryDirectory;
         private NetworkCredential ftp_credential = new NetworkCredential();
 
-        public DirectoryUpdater(string LocalDirectoryPath, string[] ignored_files = null) {
-            LocalDirectoryInfo = new DirectoryInfo(LocalDirectoryPath, ignored_files);
+        public DirectoryUpdater(string local_directory_path, string[] ignored_files = null) {
+            LocalDirectoryInfo = new DirectoryInfo(local_directory_path, ignored_files);
         }
 
         public event IntDelegate GotFilesToUpdateInfo;
@@ -150,7 +150,6 @@ namespace AppUpdater {
                     }
                     break;
                 }
-                return;
             }, false);
         }
 
@@ -171,10 +170,10 @@ namespace AppUpdater {
                     if (FileDownloading != null) { FileDownloading(this, filename); }
 
                     Directory.CreateDirectory(Path.GetDirectoryName(local_path));
-                    using (var x = new CustomWebClient(30000)) {
-                        x.Credentials = ftp_credential;
+                    using (var web_client = new CustomWebClient(30000)) {
+                        web_client.Credentials = ftp_credential;
 
-                        var data = x.DownloadData(file_url);
+                        var data = web_client.DownloadData(file_url);
                         if (data == null || data.Length == 0) {
                             throw new Exception("Error while downloading data");
                         }
@@ -217,16 +216,15 @@ namespace AppUpdater {
 
                     if (FileDownloading != null) { FileDownloading(this, filename); }
 
-                    var x = (FtpWebRequest)WebRequest.Create(file_url);
-                    if (x == null) { throw new Exception("Cannot connect to remote server. Please check your internet connection"); }
+                    var request = (FtpWebRequest)WebRequest.Create(file_url);
+                    if (request == null) { throw new Exception("Cannot connect to remote server. Please check your internet connection"); }
 
-                    x.Timeout = 30000;
-                    x.Method = System.Net.WebRequestMethods.Ftp.DownloadFile;
-                    x.Credentials = ftp_credential;
+                    request.Timeout = 30000;
+                    request.Method = System.Net.WebRequestMethods.Ftp.DownloadFile;
+                    request.Credentials = ftp_credential;
 
                     Directory.CreateDirectory(Path.GetDirectoryName(local_path));
-                    var response_object = x.GetResponse();
-                    var response = response_object as FtpWebResponse;
+                    var response = request.GetResponse() as FtpWebResponse;
                     if (response == null) { throw new Exception("No response from the server"); }
 
                     if (response.StatusCode == FtpStatusCode.FileActionAborted) {
@@ -244,12 +242,12 @@ namespace AppUpdater {
                     } else if (response.StatusCode == FtpStatusCode.ActionAbortedLocalProcessingError) {
                         throw new Exception("File request action failed due to local processing error!");
                     }
-                    using (var s = response.GetResponseStream()) {
-                        if (s == null) { throw new Exception("Server returned empty response"); }
+                    using (var response_stream = response.GetResponseStream()) {
+                        if (response_stream == null) { throw new Exception("Server returned empty response"); }
                         using (var saveStream = File.OpenWrite(local_path)) {
                             if (saveStream == null) { throw new Exception("Cannot write to: " + local_path); }
-                            s.ReadTimeout = 30000;
-                            s.CopyTo(saveStream);
+                            response_stream.ReadTimeout = 30000;
+                            response_stream.CopyTo(saveStream);
                             saveStream.Close();
                         }
                         if (FileDownloaded != null) { FileDownloaded(this, filename); }
