@@ -20,13 +20,13 @@ namespace AppUpdater
 
         protected override WebRequest GetWebRequest(Uri address)
         {
-            var w = base.GetWebRequest(address);
-            if (w != null)
+            var request = base.GetWebRequest(address);
+            if (request != null)
             {
-                w.Timeout = Timeout;
+                request.Timeout = Timeout;
             }
 
-            return w;
+            return request;
         }
 	}
 }
