@@ -8,7 +8,6 @@ using System;
 using System.IO;
 using System.Windows;
 using AppUpdater.Translations;
-using System.Threading;
 
 namespace AppUpdater
 {
@@ -22,7 +21,6 @@ namespace AppUpdater
 
 		protected override void OnStartup(StartupEventArgs e)
 		{
-            var curr_lang = Thread.CurrentThread.CurrentCulture;
             translator = new NorwegianTranslation();
 			DirectoryInfo.FilelistFilename = Settings.FilelistFilename;
 
